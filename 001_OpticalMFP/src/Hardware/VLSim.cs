@@ -1,0 +1,9 @@
+namespace OpticalMFP.Hardware
+{
+    public class VLSim : VLBase
+    {
+        public VLSim()
+        {
+        }
+    }
+}
