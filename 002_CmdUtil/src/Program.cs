@@ -47,7 +47,6 @@ namespace CmdUtil
 				process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
 				process.StartInfo.CreateNoWindow = true;
 				process.Start();
-				process.CloseMainWindow();
 				// Draining the redirected output until it closes keeps the child from blocking on
 				// a full pipe; this returns only after the child closes its output.
 				process.StandardOutput.ReadToEnd();
