@@ -7,6 +7,7 @@ using System.Threading;
 using OpticalMFP.Hardware;
 using Can = OpticalMFP.Hardware.Can;
 using System.Windows.Interop;
+using MultiVuLib;
 
 namespace OpticalMFP
 {
