@@ -16,14 +16,7 @@ namespace OpticalMFP.Hardware
         //		Each stays null when the device does not have it; CloseCamera releases them.
         private static void AssignInterfaces()
         {
-            if (_CameraControlObj != null) Marshal.ReleaseComObject(_CameraControlObj);
-            if (_VideoProcAmpObj != null) Marshal.ReleaseComObject(_VideoProcAmpObj);
-            _CameraControlObj = null;
-            _VideoProcAmpObj = null;
-            _iCameraControl = null;
-            _iVideoProcAmp = null;
             if (_cameraMoniker == null) return;
-
             Guid iid = IID_IUnknown;
             _cameraMoniker.BindToObject(null, null, ref iid, out _VideoProcAmpObj);
             _iVideoProcAmp = _VideoProcAmpObj as IVideoProcAmp;
