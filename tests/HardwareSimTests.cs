@@ -34,4 +34,19 @@ public class HardwareSimTests
         Assert.Equal(400, x);
         Assert.Equal(-300, y);
     }
+
+    [Fact]
+    public void RealCamerasWithoutADeviceReportNoCamera()
+    {
+        string status;
+        CameraBase ueye = new CameraIDSuEye();
+        Assert.False(ueye.Init());
+        ueye.GetStatusString(out status);
+        Assert.Equal("NO RESPONSE FROM CAMERA", status);
+
+        CameraBase ecam = new CameraECam();
+        Assert.False(ecam.Init());
+        ecam.GetStatusString(out status);
+        Assert.Equal("NO RESPONSE FROM ECAM CAMERA", status);
+    }
 }
