@@ -97,9 +97,10 @@ namespace MultiVuLib
         public static readonly Dictionary<int, string> Measurements = new Dictionary<int, string>();
 
         private static int _lastId;
-        private double _temperature, _temperatureRate, _field;
+        // An idle instrument at room temperature, with the limits G starts from.
+        private double _temperature = 300, _temperatureRate, _field;
         private int _temperatureApproach, _chamber, _holdoff;
-        private double _minTemp, _maxTemp, _minRate, _maxRate;
+        private double _minTemp = 50, _maxTemp = 400, _minRate = 0.01, _maxRate = 20;
 
         public int EnableMenuItem(int hOption, int msgId, int enbl)
         {

@@ -548,7 +548,7 @@ namespace OpticalMFP
             MvVariant.DeInit();
             // FinalReleaseComObject drops the runtime wrapper's reference count to zero. Any later
             // call through Ppms on this object throws InvalidComObjectException.
-            Marshal.FinalReleaseComObject(Ppms);
+            if (Marshal.IsComObject(Ppms)) Marshal.FinalReleaseComObject(Ppms);
         }
 
         public override
@@ -779,7 +779,7 @@ namespace OpticalMFP
         void ReleaseCom()
         {
             // After this, any call through Dc on this object throws InvalidComObjectException.
-            Marshal.FinalReleaseComObject(Dc);
+            if (Marshal.IsComObject(Dc)) Marshal.FinalReleaseComObject(Dc);
         }
 
         public override
@@ -1009,7 +1009,7 @@ namespace OpticalMFP
         void ReleaseCom()
         {
             // After this, any call through Mpms3 on this object throws InvalidComObjectException.
-            Marshal.FinalReleaseComObject(Mpms3);
+            if (Marshal.IsComObject(Mpms3)) Marshal.FinalReleaseComObject(Mpms3);
         }
 
         public override
@@ -1197,7 +1197,7 @@ namespace OpticalMFP
             MvVariant.DeInit();
             // Teardown runs in reverse order of construction, as in the PPMS variant. Afterwards,
             // calls through Vl throw InvalidComObjectException.
-            Marshal.FinalReleaseComObject(Vl);
+            if (Marshal.IsComObject(Vl)) Marshal.FinalReleaseComObject(Vl);
         }
 
         public override

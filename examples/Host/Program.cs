@@ -1,5 +1,5 @@
 // Plays the host program for the option: creates it, installs it with simulated hardware,
-// runs the WPF dispatcher, and offers the host's menu items and a Move sequence step as typed
+// runs the WPF dispatcher, and offers the host's menu items and sequence lines as typed
 // commands. Needs Windows (WPF).
 using System;
 using System.Linq;
@@ -28,38 +28,36 @@ static class Program
             {
                 Console.WriteLine("{0,4}  {1}", item.Key, item.Value.Replace("&", ""));
             }
-            Console.WriteLine("move <axis 1-3> <forward 0/1> <step 1-3>, quit");
+            Console.WriteLine("a menu id, a sequence line (OPM 1 1 2, OPLS 80 1, OPSI \"C:\\Data\\a.png\", OPSR \"C:\\Data\\v.avi\" 30, OPXR 0), or quit");
             string line = Console.ReadLine() ?? "quit";
             int menuId;
             if (int.TryParse(line, out menuId))
             {
                 dispatcher.Invoke(() => option.CommandMessage(menuId, 0, 0));
             }
-            else if (line.StartsWith("move "))
+            else if (line == "quit")
             {
-                string parameters = line.Substring(5);
-                int hMeasure = MultiVuHost.Measurements.First(m => m.Value == SeqCmdMove.GetMnemonicString()).Key;
+                dispatcher.Invoke(() => option.UnInstall());
+                dispatcher.InvokeShutdown();
+                return;
+            }
+            else
+            {
+                string mnemonic = line.Split(' ')[0];
+                int hMeasure = MultiVuHost.Measurements.FirstOrDefault(m => m.Value == mnemonic).Key;
+                if (hMeasure == 0)
+                {
+                    Console.WriteLine("No measurement is registered as " + mnemonic);
+                    continue;
+                }
+                string parameters = line.Substring(mnemonic.Length).Trim();
                 dispatcher.Invoke(() =>
                 {
                     int hSeqCmd = option.GetClassItem(hMeasure, 0, 0);
-                    option.ParseCommandString(hMeasure, hSeqCmd, SeqCmdMove.GetMnemonicString() + " " + parameters);
+                    option.ParseCommandString(hMeasure, hSeqCmd, line);
                     option.RunSequenceMeasurement(hMeasure, parameters);
                     Console.WriteLine(option.GetEditorString(hMeasure, hSeqCmd));
                 });
-            }
-            else if (line == "quit")
-            {
-                try
-                {
-                    dispatcher.Invoke(() => option.UnInstall());
-                }
-                catch (ArgumentException e)
-                {
-                    // The host stand-in is not a COM object, so releasing it fails.
-                    Console.WriteLine(e.Message);
-                }
-                dispatcher.InvokeShutdown();
-                return;
             }
         }
     }
