@@ -16,5 +16,6 @@ public class CmdUtilTests
 		File.WriteAllText(script, "sleep 1\nexit 7\n");
 		Assert.Equal(7, Run("sh", script));
 		Assert.Equal(-1, Run("no_such_program_here"));
+		Assert.Equal(3, Run("sh", "-c", "exit 3"));
 	}
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Forms;
 using System.Diagnostics;
+using System.Text.RegularExpressions;
 
 namespace CmdUtil
 {
@@ -19,13 +20,18 @@ namespace CmdUtil
 			{
 				program = args[0];
 			}
-			// Each remaining argument is followed by one space, so "a", "b" become "a b ".
+			// Each remaining argument is followed by one space, so "a", "b" become "a b ". One that
+			// is empty or holds a space, tab or quote is put in quotes, with its quotes and the
+			// backslashes before them escaped, so the program gets it back whole: a b becomes "a b".
 			for (exitStatus = 1; exitStatus <= args.Length - 1; exitStatus++)
 			{
-				arguments += args[exitStatus] + " ";
+				string argument = args[exitStatus];
+				if (argument == "" || argument.IndexOfAny(new char[] { ' ', '\t', '"' }) >= 0)
+					argument = "\"" + Regex.Replace(Regex.Replace(argument, @"(\\*)""", @"$1$1\"""), @"(\\+)$", "$1$1") + "\"";
+				arguments += argument + " ";
 			}
 
-			if ((program == "") || (program == "//?"))
+			if ((program == "") || (program == "/?"))
 			{
 				message = "Usage:" + Environment.NewLine;
 				message += "    CmdUtil.exe command [parameters]" + Environment.NewLine + Environment.NewLine;
