@@ -33,6 +33,13 @@ public class PiezoTests
             Assert.Equal(new byte[] { 0x96, 0x8A, 0, 100 }, FPGALink.Fifo.GetRange(0, 4));
             Assert.Equal((ulong)Axis.Y, ReadBoardRegister(5));
             Assert.Equal(15UL << 8, ReadBoardRegister(4));
+
+            controller.EnableDrive();
+            Assert.Equal(7UL, ReadBoardRegister(3));
+            Assert.True(controller.IsDriveEnabled(Axis.Y));
+            controller.DisableDrive();
+            Assert.Equal(0UL, ReadBoardRegister(3));
+            Assert.False(controller.IsDriveEnabled(Axis.X));
         }
     }
 
@@ -55,6 +62,10 @@ public class PiezoTests
             FPGALink.Fifo.Clear();
             controller.Scan(Axis.X, 1000, 300);
             Assert.Empty(FPGALink.Fifo);
+
+            // 256 points of 10 ticks do not reach 30000, so the whole waveform is played.
+            controller.Scan(Axis.X, 30000, 10);
+            Assert.Equal(0UL, ReadBoardRegister(4));
         }
     }
 

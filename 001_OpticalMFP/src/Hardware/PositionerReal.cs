@@ -248,7 +248,9 @@ namespace OpticalMFP.Hardware
             }
             if (_controller != null)
                 _controller.Close();
-            // Dropping the controller makes the next Init construct a new one.
+            // Dropping the controller makes the next Init construct a new one. Until then Scan and
+            // the moves send nothing.
+            _connected = false;
             _controller = null;
         }
 

@@ -113,9 +113,7 @@ namespace BRIRIREX.Piezo
         // NOTE: only enables output voltages, does not necessarily make them safe
         public void EnableDrive()
         {
-            // Writes 1 straight to the relay register without updating _relays. IsDriveEnabled and
-            // OutputVoltage keep the old state, and the next SetRelays overwrites this.
-            _fpga.WriteRegister((byte)3, (byte)1);
+            EnableDrive(Axis.X | Axis.Y | Axis.Z);
         }
 
         // switches off analogue outputs as required
@@ -130,8 +128,7 @@ namespace BRIRIREX.Piezo
         // switches off analogue outputs as required
         public void DisableDrive()
         {
-            // Clears every relay bit in hardware but leaves _relays unchanged.
-            _fpga.WriteRegister((byte)3, (byte)0);
+            DisableDrive(Axis.X | Axis.Y | Axis.Z);
         }
 
         // converts flag version of axis into int index
@@ -306,7 +303,8 @@ namespace BRIRIREX.Piezo
                 }
             }
             DownloadWaveform(wf);
-            SetPulseSettings(0, 1, System.Convert.ToByte(count + 1));
+            // A ramp that fills all 256 points gives 0, which plays the whole waveform, as in Step.
+            SetPulseSettings(0, 1, (byte)(count + 1));
             // A ticks value outside the short range wraps when cast.
             _outputTicks[index] = (short)ticks;
             ExecuteWaveform(axis);

@@ -100,6 +100,8 @@ namespace BRIRIREX.Piezo
         // opens connection to the FPGA
         public void Connect(string path)
         {
+            // a handle left open by an earlier attempt is closed first
+            Close();
             // opens the device if possible
 			if (FPGALink.flOpen(_linkID, ref _context, System.IntPtr.Zero) != FPGALink.FLStatus.FL_SUCCESS)
             {//device not found
