@@ -288,12 +288,12 @@ namespace MultiVuLib
             return 0;
         }
 
-        public int LoadQmapFile(string optName, string filePath, string descriptions)
+        public int LoadQmapFile(string optName, string filePath, ref string descriptions)
         {
             return File.Exists(filePath) ? 0 : 1;
         }
 
-        public int GetQmapData(string optName, ulong itemsMask, string data)
+        public int GetQmapData(string optName, ulong itemsMask, ref string data)
         {
             return 0;
         }

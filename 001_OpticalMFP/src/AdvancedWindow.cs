@@ -345,14 +345,15 @@ namespace OpticalMFP
 			dlg.Filter = "Camera Settings Files (*.csf)|*.csf";
 			dlg.FilterIndex = 1;
 			dlg.CheckFileExists = false;
-			if (dlg.InitialDirectory != G.GetOptionFolder())							// 20081030
-			{
-				MessageBox.Show("File must be saved into folder '" + G.GetOptionFolder() + "'", 
-				                "Camera/Positioner", MessageBoxButton.OK, MessageBoxImage.Warning);
-				return;
-			}
 			if (dlg.ShowDialog() == true)
 			{
+				// The folder the user chose is checked; GetOptionFolder is upper case.
+				if (string.Compare(Path.GetDirectoryName(dlg.FileName), G.GetOptionFolder(), true) != 0)	// 20081030
+				{
+					MessageBox.Show("File must be saved into folder '" + G.GetOptionFolder() + "'", 
+					                "Camera/Positioner", MessageBoxButton.OK, MessageBoxImage.Warning);
+					return;
+				}
 				SaveCameraSettingsToFile(dlg.FileName);
 				TextboxSettings.Text = dlg.SafeFileName;
 			}

@@ -288,6 +288,8 @@ namespace OpticalMFP
 
             _bufferLength = bytesPerRow * _height;
 
+            // A buffer left by a recording that was not stopped is freed first.
+            if (_pBuffer != System.IntPtr.Zero) Marshal.FreeHGlobal(_pBuffer);
             _pBuffer = Marshal.AllocHGlobal(_bufferLength);
 
             _framesWritten = 0;
@@ -301,9 +303,11 @@ namespace OpticalMFP
             {
                 strHdr.fccHandler = (int) AviFile.compressionMSVC;
             }
-            // Frame rate is dwRate / dwScale = 10000 / 1000 = 10 frames per second.
-            strHdr.dwRate = 10000;
-            strHdr.dwScale = 1000;
+            // Frame rate is dwRate / dwScale = 1000 / frameIntervalMsecs, so 100 ms gives 10
+            // frames per second and 2000 ms one frame every 2 seconds. An interval of 0 keeps
+            // every frame, so it plays at 10 frames per second, the camera's cap.
+            strHdr.dwRate = 1000;
+            strHdr.dwScale = (frameIntervalMsecs > 0) ? frameIntervalMsecs : 100;
 
             hr = AviFile.AVIFileCreateStream(_hFile, out _hStream, ref strHdr);
 
@@ -392,8 +396,9 @@ namespace OpticalMFP
 
         /// <summary>
         /// Releases in reverse order of creation: the compressed stream wraps _hStream, so it goes
-        /// first, and the file goes last. Handles are zeroed, so a second call does nothing.
-        /// AVIFileExit runs only when a file was open, which balances AVIFileInit.
+        /// first, and the file goes last, then the frame buffer. Handles are zeroed, so a second
+        /// call does nothing. AVIFileExit runs only when a file was open, which balances
+        /// AVIFileInit.
         /// </summary>
         public static bool StopRecording()
         {
@@ -414,6 +419,12 @@ namespace OpticalMFP
                 AviFile.AVIFileRelease(_hFile);
                 AviFile.AVIFileExit();
                 _hFile = 0;
+            }
+
+            if (_pBuffer != System.IntPtr.Zero)
+            {
+                Marshal.FreeHGlobal(_pBuffer);
+                _pBuffer = System.IntPtr.Zero;
             }
 
             return true;

@@ -418,10 +418,11 @@ namespace OpticalMFP
 
         /// <summary>
         /// Removes the last four characters, so "OPC12.cfg" gives "OPC12". Names of three
-        /// characters or fewer are skipped. Names are appended to whatever _capsule already holds.
+        /// characters or fewer are skipped. The names replace whatever _capsule held.
         /// </summary>
         protected bool GetOpcNames()
         {
+            _capsule = new string[0];
             // Search for files named "OPC*.cfg". Use filenames as names for capsules.
             string tmpname = "";
             string[] files;
@@ -559,14 +560,14 @@ namespace OpticalMFP
                     {
                         AviFile.StopRecording();
                     }
-                    if (!AviFile.StartRecording(_videoFileName, height, width, _videoIntervalMsecs))
+                    _recording = AviFile.StartRecording(_videoFileName, height, width, _videoIntervalMsecs);
+                    if (!_recording)
                     {
                         G.GetCamera().GetStatusString(out statusString);
                         UpdateStatusArea(statusString);
                         Sleeper(100);
                     }
                     recTime = DateTime.Now;		// time of initial image
-                    _recording = true;
                     _command = NONE;
                 }
             }
@@ -606,8 +607,9 @@ namespace OpticalMFP
         {
             if (_paramsChanged)
             {
-                G.GetCamera().SetParams(_camParam);
+                // Cleared first, so a change made while this one is sent is sent next time.
                 _paramsChanged = false;
+                G.GetCamera().SetParams(_camParam);
             }
         }
 
@@ -628,8 +630,8 @@ namespace OpticalMFP
                 BackgroundThread.Join(10);
                 if (_shutterChanged)
                 {
-                    G.GetLampShutter().OpenShutter(_shutterOpen);
                     _shutterChanged = false;
+                    G.GetLampShutter().OpenShutter(_shutterOpen);
                 }
                 if (_command != NONE)
                 {

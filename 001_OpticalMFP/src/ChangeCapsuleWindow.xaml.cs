@@ -50,9 +50,10 @@ namespace OpticalMFP
             _waitForSromDownload = true;
 
             // The polling thread starts here but does nothing until SafeShowDialog sets WAITING or
-            // clears the wait flag. It runs until DIALOG_UPDATED and is a foreground thread, so it
-            // keeps the process alive until then.
+            // clears the wait flag. It runs until DIALOG_UPDATED and is a background thread, so it
+            // does not keep the process alive when the dialog is never shown.
             ProgressThread = new Thread(this.Execute);
+            ProgressThread.IsBackground = true;
             ProgressThread.Start();
         }
 

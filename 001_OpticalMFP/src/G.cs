@@ -195,15 +195,15 @@ namespace OpticalMFP
 
             // An existing name gets a three-digit counter appended to the original base name, not
             // to the previous attempt: img\shot.bmp becomes img\shot001.bmp, then img\shot002.bmp.
-            // Past 999 the counter grows to four digits. A name that does not exist yet is left
-            // unchanged.
+            // Past 999 the counter grows to four digits. A name without a folder stays in the
+            // current folder. A name that does not exist yet is left unchanged.
             while (File.Exists(fileName))
             {
                 // increment extension counter
                 extensionCount++;
 
                 // modify the filename by appending the count to the file name
-                fileName = strDir + "\\" + strName + String.Format("{0:D3}", extensionCount) + strExt;
+                fileName = (strDir == "" ? "" : strDir + "\\") + strName + String.Format("{0:D3}", extensionCount) + strExt;
             }
 
         }
@@ -211,25 +211,26 @@ namespace OpticalMFP
         // SaveImageToFile
         public static bool SaveImageToFile(string filename, int width, int height, byte[] imageData)
         {
-            // create the bitmap
-            Bitmap bitmap = new Bitmap(width, height, PixelFormat.Format24bppRgb);
+            // create the bitmap; it is disposed on the way out, also when a step throws
+            using (Bitmap bitmap = new Bitmap(width, height, PixelFormat.Format24bppRgb))
+            {
+                // lock it
+                BitmapData bitmapData = bitmap.LockBits(new Rectangle(0, 0, bitmap.Width, bitmap.Height),
+                    ImageLockMode.WriteOnly, bitmap.PixelFormat);
 
-            // lock it
-            BitmapData bitmapData = bitmap.LockBits(new Rectangle(0, 0, bitmap.Width, bitmap.Height),
-                ImageLockMode.WriteOnly, bitmap.PixelFormat);
+                // copy it
+                Marshal.Copy(imageData, 0, bitmapData.Scan0, imageData.Length);
+                // The copy above writes imageData.Length bytes from Scan0 in one block. imageData
+                // must therefore use the bitmap's stride (width*3 rounded up to a multiple of 4) and
+                // be no longer than stride*height. When width*3 is already a multiple of 4, as with
+                // width 640, tightly packed rows match.
+                bitmap.UnlockBits(bitmapData);
 
-            // copy it
-            Marshal.Copy(imageData, 0, bitmapData.Scan0, imageData.Length);
-            // The copy above writes imageData.Length bytes from Scan0 in one block. imageData must
-            // therefore use the bitmap's stride (width*3 rounded up to a multiple of 4) and be no
-            // longer than stride*height. When width*3 is already a multiple of 4, as with width
-            // 640, tightly packed rows match.
-            bitmap.UnlockBits(bitmapData);
+                // save
+                bitmap.Save(filename);
 
-            // save
-            bitmap.Save(filename);
-
-            return (bitmap != null);
+                return (bitmap != null);
+            }
         }
 
         // Load option parameter from the .cfg file
@@ -542,33 +543,41 @@ namespace OpticalMFP
 
                 srReader = File.OpenText(strFile);
 
-                // Lines are sent in file order, and sending stops at the first nonzero error code,
-                // so later lines are not sent. An empty file or a clean run leaves errorCode at 0,
-                // and the method returns true.
-                do
+                // The file is closed in finally, also when a line or a send throws.
+                try
                 {
-                    // load each line the file and execute the command 
-                    strCommand = srReader.ReadLine();
-                    if (strCommand == null)
-                        break;
+                    // Lines are sent in file order, and sending stops at the first nonzero error
+                    // code, so later lines are not sent. An empty file or a clean run leaves
+                    // errorCode at 0, and the method returns true.
+                    do
+                    {
+                        // load each line the file and execute the command 
+                        strCommand = srReader.ReadLine();
+                        if (strCommand == null)
+                            break;
 
-                    // Exactly two characters after "MAPDAT " are parsed, so the channel must be
-                    // written with two digits, as in "MAPDAT 27 ...". A tail like "MAPDAT 5;"
-                    // parses "5;", fails, and int.TryParse sets _mapdatChannel to 0. A matching
-                    // line shorter than nine characters throws from Substring. The parsed channel
-                    // is kept for the clear sequence below and for ReadRedirectedTemperature.
-                    if (strCommand.ToUpper().StartsWith("MAPDAT "))
-                        int.TryParse(strCommand.Substring("MAPDAT ".Length, 2), out _mapdatChannel);
+                        // Exactly two characters after "MAPDAT " are parsed, so the channel must be
+                        // written with two digits, as in "MAPDAT 27 ...". A tail like "MAPDAT 5;"
+                        // parses "5;", fails, and int.TryParse sets _mapdatChannel to 0. A matching
+                        // line shorter than nine characters throws from Substring. The parsed
+                        // channel is kept for the clear sequence below and for
+                        // ReadRedirectedTemperature.
+                        if (strCommand.ToUpper().StartsWith("MAPDAT "))
+                            int.TryParse(strCommand.Substring("MAPDAT ".Length, 2), out _mapdatChannel);
 
-                    errorCode = G.GetPpms().SendCommand(strCommand, out strResponse, out strErrorText);
+                        errorCode = G.GetPpms().SendCommand(strCommand, out strResponse, out strErrorText);
                
-                } while (errorCode == 0);
+                    } while (errorCode == 0);
 
-                // MessageBox.Show is modal, so execution waits here until the user closes the box.
-                if (errorCode != 0)
-                    System.Windows.MessageBox.Show("Command: " + strCommand + "\nError Code: " + errorCode.ToString() + "\n" + strErrorText, "GetPpms()-6000 Command Error");
-
-                srReader.Close();
+                    // MessageBox.Show is modal, so execution waits here until the user closes the
+                    // box.
+                    if (errorCode != 0)
+                        System.Windows.MessageBox.Show("Command: " + strCommand + "\nError Code: " + errorCode.ToString() + "\n" + strErrorText, "GetPpms()-6000 Command Error");
+                }
+                finally
+                {
+                    srReader.Close();
+                }
             }
 
             // clear table

@@ -109,10 +109,10 @@ namespace OpticalMFP
         int RegisterRedirectEx([System.Runtime.InteropServices.In] System.UInt64 optionId, [System.Runtime.InteropServices.In] System.UInt64 component, [System.Runtime.InteropServices.In] System.UInt64 cobIdControl, [System.Runtime.InteropServices.In] System.UInt64 cobIdDisplay, [System.Runtime.InteropServices.In] System.UInt64 tempMode);
 
         [System.Runtime.InteropServices.DispId(61)]
-        int LoadQmapFile([System.Runtime.InteropServices.In, System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.BStr)] string optName, [System.Runtime.InteropServices.In, System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.BStr)] string filePath, [System.Runtime.InteropServices.In, System.Runtime.InteropServices.Out, System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.BStr)] string descriptions);
+        int LoadQmapFile([System.Runtime.InteropServices.In, System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.BStr)] string optName, [System.Runtime.InteropServices.In, System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.BStr)] string filePath, [System.Runtime.InteropServices.In, System.Runtime.InteropServices.Out, System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.BStr)] ref string descriptions);
 
         [System.Runtime.InteropServices.DispId(64)]
-        int GetQmapData([System.Runtime.InteropServices.In, System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.BStr)] string optName, [System.Runtime.InteropServices.In] System.UInt64 itemsMask, [System.Runtime.InteropServices.In, System.Runtime.InteropServices.Out, System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.BStr)] string data);
+        int GetQmapData([System.Runtime.InteropServices.In, System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.BStr)] string optName, [System.Runtime.InteropServices.In] System.UInt64 itemsMask, [System.Runtime.InteropServices.In, System.Runtime.InteropServices.Out, System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.BStr)] ref string data);
 
         [System.Runtime.InteropServices.DispId(65)]
         int ReleaseQmap([System.Runtime.InteropServices.In, System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.BStr)] string optName);

@@ -1141,7 +1141,7 @@ namespace OpticalMFP
             // Initialization starts last, once all hardware objects and windows are assigned.
             G.GetProcess().StartInitialization();
             
-            return _mvType == 0;
+            return _mvType != 0;
         }
 
         // This method is not an interface implementation.

@@ -90,6 +90,8 @@ namespace OpticalMFP
         {
             if (_executionState == 0)
             {
+                // Cleared so that only a frame from this run is saved.
+                _imageCaptured = false;
                 G.GetProcess().StartCamera();
                 ButtonAcquire.Content = "Stop";
             }
@@ -268,7 +270,8 @@ namespace OpticalMFP
 
         private void MainWindow_SizeChanged(object sender, SizeChangedEventArgs e)
         {
-            if (!_imageCaptured)
+            // Until MoveMagnifier has stored a size, there is nothing to rescale.
+            if (!_imageCaptured || _imageCameraWidth == 0)
             {
                 return;
             }
@@ -345,8 +348,9 @@ namespace OpticalMFP
         {
             double mouseX = e.GetPosition(ImageCamera).X;
             double mouseY = e.GetPosition(ImageCamera).Y;
-            // Hit test against the lens rectangle centred on _magX, _magY.
-            if (mouseX > _magX - ScrollViewerMag.Width / 2 && mouseX < _magX + ScrollViewerMag.Width / 2 &&
+            // Hit test against the shown lens rectangle centred on _magX, _magY.
+            if (ScrollViewerMag.Visibility == Visibility.Visible &&
+                mouseX > _magX - ScrollViewerMag.Width / 2 && mouseX < _magX + ScrollViewerMag.Width / 2 &&
                 mouseY > _magY - ScrollViewerMag.Height / 2 && mouseY < _magY + ScrollViewerMag.Height / 2)
             {
                 _magGrabX = mouseX;

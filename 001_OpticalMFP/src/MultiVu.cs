@@ -548,7 +548,7 @@ namespace OpticalMFP
             MvVariant.DeInit();
             // FinalReleaseComObject drops the runtime wrapper's reference count to zero. Any later
             // call through Ppms on this object throws InvalidComObjectException.
-            if (Marshal.IsComObject(Ppms)) Marshal.FinalReleaseComObject(Ppms);
+            if (Ppms != null && Marshal.IsComObject(Ppms)) Marshal.FinalReleaseComObject(Ppms);
         }
 
         public override
@@ -779,7 +779,7 @@ namespace OpticalMFP
         void ReleaseCom()
         {
             // After this, any call through Dc on this object throws InvalidComObjectException.
-            if (Marshal.IsComObject(Dc)) Marshal.FinalReleaseComObject(Dc);
+            if (Dc != null && Marshal.IsComObject(Dc)) Marshal.FinalReleaseComObject(Dc);
         }
 
         public override
@@ -1009,7 +1009,7 @@ namespace OpticalMFP
         void ReleaseCom()
         {
             // After this, any call through Mpms3 on this object throws InvalidComObjectException.
-            if (Marshal.IsComObject(Mpms3)) Marshal.FinalReleaseComObject(Mpms3);
+            if (Mpms3 != null && Marshal.IsComObject(Mpms3)) Marshal.FinalReleaseComObject(Mpms3);
         }
 
         public override
@@ -1197,7 +1197,7 @@ namespace OpticalMFP
             MvVariant.DeInit();
             // Teardown runs in reverse order of construction, as in the PPMS variant. Afterwards,
             // calls through Vl throw InvalidComObjectException.
-            if (Marshal.IsComObject(Vl)) Marshal.FinalReleaseComObject(Vl);
+            if (Vl != null && Marshal.IsComObject(Vl)) Marshal.FinalReleaseComObject(Vl);
         }
 
         public override

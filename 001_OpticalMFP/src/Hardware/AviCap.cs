@@ -79,7 +79,7 @@ namespace OpticalMFP.Hardware
             public uint AVStreamMaster;    /* AVSTREAMMASTER_AUDIO	*/
         }
 
-        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+        [UnmanagedFunctionPointer(CallingConvention.StdCall)]
         delegate IntPtr CapVideoStreamCallbackType(UIntPtr hWnd, ref VIDEOHDR lpVHdr);
 
         const int WM_USER = 0x400;

@@ -255,8 +255,7 @@ namespace OpticalMFP.Hardware
         #region ReadUserTemperature()
 
         /// <summary>
-        /// Always returns true. A failed read, NaN or infinity all give 0, so a real 0 reading
-        /// looks the same as a failure.
+        /// Returns false when the read fails. A failed read, NaN or infinity all give 0.
         /// </summary>
         public override bool ReadUserTemperature(out double temperature)
         {
@@ -271,7 +270,7 @@ namespace OpticalMFP.Hardware
             {
                 temperature = 0;
             }
-            return (true);
+            return (error == (int)CANError.NoError);
         }
 
         #endregion

@@ -105,7 +105,7 @@ namespace OpticalMFP.Hardware
             _uEyeCode = (int) UEyeCamera.Acquisition.IsFinished( out isActive );
             if( _uEyeCode == UEYE_CAMERA_NOT_CONNECTED ) 
                 StatusCode = NO_CAMERA;
-            if( _uEyeCode != UEYE_SUCCESS ) 
+            else if( _uEyeCode != UEYE_SUCCESS ) 
                 StatusCode = CAMERA_ERROR;
             status = StatusCode;
             return true;
@@ -356,7 +356,7 @@ namespace OpticalMFP.Hardware
         {
             IntPtr ptr;
             _uEyeCode = (int) UEyeCamera.Memory.ToIntPtr( _videoMemId, out ptr );
-            Marshal.Copy( _imageBytes, 0, ptr, _imageBytes.Length );
+            Marshal.Copy( imageBytes, 0, ptr, imageBytes.Length );
             if( _uEyeCode == UEYE_SUCCESS ) _uEyeCode = (int) UEyeVideo.AddFrame( _videoId, ptr );
             if( _uEyeCode != UEYE_SUCCESS ) StatusCode = CAMERA_ERROR;
             // Success also requires a non-zero staging pointer.
@@ -379,8 +379,9 @@ namespace OpticalMFP.Hardware
 
         private void OpenUEyeCamera()
         {
-            // Calling Init again while the camera is open does not reopen it.
-            if( UEyeCamera != null ) return;
+            // Calling Init again while the camera is open does not reopen it. After the driver
+            // could not open it, a new attempt is made.
+            if( UEyeCamera != null && StatusCode != NO_CAMERA ) return;
 
             UEyeCamera = new uEye.Camera();
             _uEyeCode = (int) UEyeCamera.Init();

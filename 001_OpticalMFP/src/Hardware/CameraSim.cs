@@ -42,13 +42,17 @@ namespace OpticalMFP.Hardware
             // Init must run before GetImage, which relies on the buffers and image size set here.
             System.Drawing.Bitmap bitmap = Properties.Resources.Sample;
             System.Drawing.Rectangle rect = new System.Drawing.Rectangle(0, 0, bitmap.Width, bitmap.Height);
-            IntPtr imagePtr = bitmap.LockBits(rect, System.Drawing.Imaging.ImageLockMode.ReadWrite, bitmap.PixelFormat).Scan0;
+            System.Drawing.Imaging.BitmapData bitmapData = bitmap.LockBits(rect, System.Drawing.Imaging.ImageLockMode.ReadWrite, bitmap.PixelFormat);
+            IntPtr imagePtr = bitmapData.Scan0;
             // The copy treats the bitmap as 3 bytes per pixel with rows packed end to end, so a
             // 640x480 image takes 921,600 bytes.
             _simImageBytes = new byte[bitmap.Width * bitmap.Height * 3];
             _imageWidth = bitmap.Width;
             _imageHeight = bitmap.Height;
             System.Runtime.InteropServices.Marshal.Copy(imagePtr, _simImageBytes, 0, _simImageBytes.Length);
+            // Each Init gets its own copy of the resource, which is no longer needed.
+            bitmap.UnlockBits(bitmapData);
+            bitmap.Dispose();
             // One output buffer is allocated once and reused by every GetImage call.
             _movedImageBytes = new byte[_imageHeight * _imageWidth * 3];
 

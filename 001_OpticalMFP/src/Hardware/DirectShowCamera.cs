@@ -172,10 +172,9 @@ namespace OpticalMFP.Hardware
         public static bool IsNextImageReady()
         {
             bool status = false;
-            if (_cameraMoniker != null)
+            // SelectCamera alone sets the moniker, but only OpenCamera creates _camera.
+            if (_cameraMoniker != null && _camera != null)
             {
-                // Relies on OpenCamera having created _camera. SelectCamera alone sets the moniker
-                // but does not create it.
                 status = _camera.IsNextImageReady();
             }
             return status;
@@ -188,7 +187,7 @@ namespace OpticalMFP.Hardware
         public static System.Drawing.Bitmap GetImage()
         {
             Bitmap bmp = null;
-            if (_cameraMoniker != null)
+            if (_cameraMoniker != null && _camera != null)
             {
                 bmp = _camera.SnapshotSourceImage();
             }
@@ -197,9 +196,9 @@ namespace OpticalMFP.Hardware
 
         public static byte[] GetImageBytes()
         {
-            // With no camera selected, this returns the buffer sized by the last OpenCamera, or
-            // null if OpenCamera never ran.
-            if (_cameraMoniker != null) return _camera.GetNextImageBytes();
+            // With no camera selected or opened, this returns the buffer sized by the last
+            // OpenCamera, or null if OpenCamera never ran.
+            if (_cameraMoniker != null && _camera != null) return _camera.GetNextImageBytes();
             return _dummyBytes;
         }
 

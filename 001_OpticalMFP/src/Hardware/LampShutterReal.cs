@@ -103,7 +103,7 @@ namespace OpticalMFP.Hardware
             // Both pins are driven low before either is raised, so the two are never high
             // together. If setting fails, both pins are configured as GPIO and driven low again.
             success = MchpUsbGpioSet(_usbHandle, 1, 0); // Close
-            success = MchpUsbGpioSet(_usbHandle, 2, 0);
+            success &= MchpUsbGpioSet(_usbHandle, 2, 0);
             if (!success)
             {
                 success = MchpUsbConfigureGPIO(_usbHandle, 1);
@@ -131,11 +131,13 @@ namespace OpticalMFP.Hardware
                 MchpUsbConfigureGPIO(_usbHandle, 1);
                 if (!MchpUsbConfigureGPIO(_usbHandle, 2))
                 {
+                    CloseUsbController();
                     StatusCode = DEVICE_ERROR;
                     return false;
                 }
                 if (!MchpUsbI2CSetConfig(_usbHandle, 0, 1))
                 {
+                    CloseUsbController();
                     StatusCode = DEVICE_ERROR;
                     return false;
                 }
