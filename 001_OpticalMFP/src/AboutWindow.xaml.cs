@@ -20,7 +20,7 @@ namespace OpticalMFP
             LabelRevision.Content = "Revision: " + version;
         }
 
-        private void Button_Click_1(object sender, RoutedEventArgs e)
+        private void ButtonOk_Click(object sender, RoutedEventArgs e)
         {
             Close();
         }

@@ -19,7 +19,7 @@ namespace OpticalMFP
 			// Setting the native owner keeps the dialog above that window and makes CenterOwner
 			// centre on it.
 			wih.Owner = mvWindowHandle;
-			if (G.GetCameraType() == 1)
+			if (G.GetCameraType() == G.UEYE)
 				ComboboxExposure.Items.RemoveAt(7);
 			_lampBrightness = 5;
 			RadioLampOff.IsChecked = true;
@@ -32,7 +32,7 @@ namespace OpticalMFP
 			TextboxLamp.Text = String.Format("{0:D1}", _lampBrightness);
 			RadioShutterClose.IsChecked = true;
 			RadioShutterOpen.IsChecked = false;
-			// The lamp and shutter controls stay disabled until Initialize sets _lampSutterOk and
+			// The lamp and shutter controls stay disabled until Initialize sets _lampShutterOk and
 			// the next render applies it.
 			GroupboxLampShutter.IsEnabled = false;
 			_dialogInitialized = true;
@@ -76,7 +76,7 @@ namespace OpticalMFP
 
 		public void Initialize()
 		{
-			_lampSutterOk = true;
+			_lampShutterOk = true;
 			this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal,
 			    (Action)(() => { this.InvalidateVisual(); }));
 		}
@@ -430,7 +430,7 @@ namespace OpticalMFP
 		// Functions ----------------------------------------------------------
 		private void EnableControls()
 		{
-			GroupboxLampShutter.IsEnabled = _lampSutterOk;
+			GroupboxLampShutter.IsEnabled = _lampShutterOk;
 		}
 
 		private void UpdateSliders()
@@ -574,7 +574,7 @@ namespace OpticalMFP
 		// Members -----------------------------------------------------------
 		private bool				_enableSend;										// 20080901
 		private bool				_dialogInitialized;
-		private bool				_lampSutterOk;
+		private bool				_lampShutterOk;
 		private bool				_paramSet;
 		int							_executionState;
 		private CameraParameters	_camParam;
