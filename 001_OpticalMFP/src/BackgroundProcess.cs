@@ -4,6 +4,7 @@ namespace OpticalMFP
     using System.Drawing;
     using System.IO;
     using System.Threading;
+    using OpticalMFP.Hardware;
 
     /// <summary>
     /// A single background thread owns the camera, positioner and lamp/shutter. Callers signal it
@@ -310,10 +311,10 @@ namespace OpticalMFP
             //
             // On new instruments, download the SROM contents.
             //
-            if ((G.GetMvType() == 2) || (G.GetMvType() == 4))
+            if ((G.GetMvType() == G.DYNACOOL) || (G.GetMvType() == G.VERSALAB))
             {
                 G.GetBRT().Init();
-                if (G.GetMvType() == 4)
+                if (G.GetMvType() == G.VERSALAB)
                 {
                     G.GetVL().Init();
                 }
@@ -487,7 +488,7 @@ namespace OpticalMFP
                     break;
                 }
                 G.GetCamera().GetStatus(out status);
-                if (status != 1)
+                if (status != CameraBase.ACQUIRING)
                 {
                     // Something went wrong
                     break;
@@ -576,7 +577,7 @@ namespace OpticalMFP
             _recording = false;
             G.GetCamera().StopCapture();
             G.GetCamera().GetStatus(out status);
-            if (status == 0)
+            if (status == CameraBase.IDLE)
             {
                 UpdateStatusArea("READY");
             }
@@ -666,7 +667,7 @@ namespace OpticalMFP
                 }
                 G.GetMainDlg().UpdateTemperature(temperature);
                 // The PID is updated only on type 4 while redirected.
-                if (G.GetMvType() == 4)
+                if (G.GetMvType() == G.VERSALAB)
                 {
                     if (G.GetChangeCapsuleDlg().GetRedirected()) // Redirected ?
                     {

@@ -224,33 +224,33 @@ namespace OpticalMFP
             // assigned.
             if (Process.GetProcessesByName("PpmsMVu").Length > 0)
             {
-                _mvType = 1;
+                _mvType = G.PPMS;
             }
             else if (Process.GetProcessesByName("Dynacool").Length > 0)
             {
-                _mvType = 2;
+                _mvType = G.DYNACOOL;
             }
             else if (Process.GetProcessesByName("SquidVsm").Length > 0)
             {
-                _mvType = 3;
+                _mvType = G.MPMS3;
             }
             else if (Process.GetProcessesByName("VersaLab").Length > 0)
             {
-                _mvType = 4;
+                _mvType = G.VERSALAB;
             }
-            if (_mvType == 1)
+            if (_mvType == G.PPMS)
             {
                 Mv = new PpmsMultiVu();
             }
-            if (_mvType == 2)
+            if (_mvType == G.DYNACOOL)
             {
                 Mv = new DynacoolMultiVu();
             }
-            if (_mvType == 3)
+            if (_mvType == G.MPMS3)
             {
                 Mv = new Mpms3MultiVu();
             }
-            if (_mvType == 4)
+            if (_mvType == G.VERSALAB)
             {
                 Mv = new VersalabMultiVu();
             }
@@ -1035,7 +1035,7 @@ namespace OpticalMFP
                 Can.Init();
                 // A camera type of 2 selects CameraECam. Any other value selects the IDS uEye
                 // camera.
-                if (camType == 2)
+                if (camType == G.ECAM)
                 {
                     Camera = new CameraECam();
                 }
@@ -1047,15 +1047,15 @@ namespace OpticalMFP
                 LampShutter = new LampShutterReal();
                 // BRT exists only on platforms 2 and 4, VL only on 4, and Ppms only on 1. On
                 // platform 3 all three stay null, and their getters return null.
-                if (_mvType == 2 || _mvType == 4)
+                if (_mvType == G.DYNACOOL || _mvType == G.VERSALAB)
                 {
                     BRT = new BRTReal();
                 }
-                if (_mvType == 4)
+                if (_mvType == G.VERSALAB)
                 {
                     VL = new VLReal();
                 }
-                if (_mvType == 1)
+                if (_mvType == G.PPMS)
                 {
                     Ppms = new PpmsReal();
                 }
@@ -1066,7 +1066,7 @@ namespace OpticalMFP
                 // hardware. The platform-specific objects created below stay simulated.
                 if (debugResult == MessageBoxResult.Yes)
                 {
-                    if (camType == 2)
+                    if (camType == G.ECAM)
                     {
                         Camera = new CameraECam();
                     }
@@ -1083,15 +1083,15 @@ namespace OpticalMFP
                     Positioner = new PositionerSim();
                     LampShutter = new LampShutterSim();
                 }
-                if (_mvType == 2 || _mvType == 4)
+                if (_mvType == G.DYNACOOL || _mvType == G.VERSALAB)
                 {
                     BRT = new BRTSim();
                 }
-                if (_mvType == 4)
+                if (_mvType == G.VERSALAB)
                 {
                     VL = new VLSim();
                 }
-                if (_mvType == 1)
+                if (_mvType == G.PPMS)
                 {
                     Ppms = new PpmsSim();
                 }
@@ -1135,7 +1135,7 @@ namespace OpticalMFP
             PositionerDlg = new PositionerWindow(_mvWindowHandle);
 
             // Except for MPMS3
-            if(_mvType != 3)
+            if(_mvType != G.MPMS3)
                 MainDlg.Show();
 
             // Initialization starts last, once all hardware objects and windows are assigned.

@@ -6,6 +6,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using System.Windows.Interop;
+using OpticalMFP.Hardware;
 
 
 namespace OpticalMFP 
@@ -24,7 +25,7 @@ namespace OpticalMFP
         /// Step size passed to MoveX/MoveY/MoveZ: 1 small, 2 medium, 3 large. The default 2 must
         /// match the XAML "Medium" text and DrawSpeedPolygon(2).
         /// </summary>
-        private int _speed = 2;
+        private int _speed = PositionerBase.SPEED_MED;
 
 
         public PositionerWindow(IntPtr owner)
@@ -74,7 +75,7 @@ namespace OpticalMFP
 
         private void CanvasSpeedSlow_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            _speed = 1;
+            _speed = PositionerBase.SPEED_SLOW;
             DrawSpeedPolygon(_speed);
             TextboxSpeed.Text = "Small";
         }
@@ -94,7 +95,7 @@ namespace OpticalMFP
 
         private void CanvasSpeedMedium_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            _speed = 2;
+            _speed = PositionerBase.SPEED_MED;
             DrawSpeedPolygon(_speed);
             TextboxSpeed.Text = "Medium";
         }
@@ -114,7 +115,7 @@ namespace OpticalMFP
 
         private void CanvasSpeedFast_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            _speed = 3;
+            _speed = PositionerBase.SPEED_FAST;
             DrawSpeedPolygon(_speed);
             TextboxSpeed.Text = "Large";
         }
@@ -256,15 +257,15 @@ namespace OpticalMFP
             PolylineSlow.Fill = Brushes.LightGray;
             PolylineMedium.Fill = Brushes.LightGray;
             PolylineFast.Fill = Brushes.LightGray;
-            if (1 == speed)
+            if (PositionerBase.SPEED_SLOW == speed)
             {
                 PolylineSlow.Fill = Brushes.Green;
             }
-            if (2 == speed)
+            if (PositionerBase.SPEED_MED == speed)
             {
                 PolylineMedium.Fill = Brushes.Green;
             }
-            if (3 == speed)
+            if (PositionerBase.SPEED_FAST == speed)
             {
                 PolylineFast.Fill = Brushes.Green;
             }

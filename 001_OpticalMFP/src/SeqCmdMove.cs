@@ -1,6 +1,7 @@
 namespace OpticalMFP
 {
     using System;
+    using OpticalMFP.Hardware;
 
     /// <summary>
     /// One sequence step that moves the positioner. Axis 1, 2 and 3 are X, Y and Z; speed 1, 2 and
@@ -36,9 +37,9 @@ namespace OpticalMFP
 			// HSeqCmd may be negative.
 			HSeqCmd = (int)TempDate.Ticks;
 
-            _axis = 1;
+            _axis = PositionerBase.AXIS_X;
             _forward = true;
-            _speed = 1;
+            _speed = PositionerBase.SPEED_SLOW;
         }
 
         public void SetParams(int axis, bool forward, int speed)
@@ -99,15 +100,15 @@ namespace OpticalMFP
 
             CommandString = "Positioner Move: ";
 
-            if (_axis == 1)
+            if (_axis == PositionerBase.AXIS_X)
             {
                 CommandString += "X ";
             }
-            if (_axis == 2)
+            if (_axis == PositionerBase.AXIS_Y)
             {
                 CommandString += "Y ";
             }
-            if (_axis == 3)
+            if (_axis == PositionerBase.AXIS_Z)
             {
                 CommandString += "Z ";
             }
@@ -121,15 +122,15 @@ namespace OpticalMFP
                 CommandString += "Backward ";
             }
 
-            if (_speed == 1)
+            if (_speed == PositionerBase.SPEED_SLOW)
             {
                 CommandString += "Small step";
             }
-            if (_speed == 2)
+            if (_speed == PositionerBase.SPEED_MED)
             {
                 CommandString += "Medium step";
             }
-            if (_speed == 3)
+            if (_speed == PositionerBase.SPEED_FAST)
             {
                 CommandString += "Large step";
             }
@@ -197,15 +198,15 @@ namespace OpticalMFP
 
 			ParseCommandString(CommandString);
 
-            if (_axis == 1)
+            if (_axis == PositionerBase.AXIS_X)
             {
                 G.GetPositioner().MoveX(_forward, _speed);
             }
-            if (_axis == 2)
+            if (_axis == PositionerBase.AXIS_Y)
             {
                 G.GetPositioner().MoveY(_forward, _speed);
             }
-            if (_axis == 3)
+            if (_axis == PositionerBase.AXIS_Z)
             {
                 G.GetPositioner().MoveZ(_forward, _speed);
             }

@@ -3,6 +3,7 @@ namespace OpticalMFP
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Interop;
+    using OpticalMFP.Hardware;
 
     /// <summary>
     /// Interaction logic for SeqCmdMoveWindow.xaml
@@ -22,9 +23,9 @@ namespace OpticalMFP
             WindowInteropHelper Helper = new WindowInteropHelper(this);
             Helper.Owner = mvWindowHandle;
 
-            _axis = 1;
+            _axis = PositionerBase.AXIS_X;
             _forward = true;
-            _speed = 1;
+            _speed = PositionerBase.SPEED_SLOW;
 
             InitializeComponent();
         }
@@ -39,15 +40,15 @@ namespace OpticalMFP
             _forward = forward;
             _speed = speed;
 
-            if (_axis == 1)
+            if (_axis == PositionerBase.AXIS_X)
             {
                 RadioX.IsChecked = true;
             }
-            if (_axis == 2)
+            if (_axis == PositionerBase.AXIS_Y)
             {
                 RadioY.IsChecked = true;
             }
-            if (_axis == 3)
+            if (_axis == PositionerBase.AXIS_Z)
             {
                 RadioZ.IsChecked = true;
             }
@@ -61,15 +62,15 @@ namespace OpticalMFP
                 RadioBackward.IsChecked = true;
             }
 
-            if (_speed == 1)
+            if (_speed == PositionerBase.SPEED_SLOW)
             {
                 RadioSlow.IsChecked = true;
             }
-            if (_speed == 2)
+            if (_speed == PositionerBase.SPEED_MED)
             {
                 RadioMedium.IsChecked = true;
             }
-            if (_speed == 3)
+            if (_speed == PositionerBase.SPEED_FAST)
             {
                 RadioFast.IsChecked = true;
             }
@@ -92,15 +93,15 @@ namespace OpticalMFP
         {
             if (RadioX.IsChecked == true)
             {
-                _axis = 1;
+                _axis = PositionerBase.AXIS_X;
             }
             if (RadioY.IsChecked == true)
             {
-                _axis = 2;
+                _axis = PositionerBase.AXIS_Y;
             }
             if (RadioZ.IsChecked == true)
             {
-                _axis = 3;
+                _axis = PositionerBase.AXIS_Z;
             }
 
             if (RadioForward.IsChecked == true)
@@ -114,15 +115,15 @@ namespace OpticalMFP
 
             if (RadioSlow.IsChecked == true)
             {
-                _speed = 1;
+                _speed = PositionerBase.SPEED_SLOW;
             }
             if (RadioMedium.IsChecked == true)
             {
-                _speed = 2;
+                _speed = PositionerBase.SPEED_MED;
             }
             if (RadioFast.IsChecked == true)
             {
-                _speed = 3;
+                _speed = PositionerBase.SPEED_FAST;
             }
 
             DialogResult = true;

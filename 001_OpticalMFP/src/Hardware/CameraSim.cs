@@ -74,17 +74,16 @@ namespace OpticalMFP.Hardware
         public override Boolean GetStatusString(out string statusString)
         {
             statusString = "";
-            // Codes 0 to 4 share their numbering with the PositionerBase constants; any other code
-            // leaves the string empty.
-            if (StatusCode == 0)
+            // Any code other than the five status constants leaves the string empty.
+            if (StatusCode == IDLE)
                 statusString = "Camera = Simulated.";
-            else if (StatusCode == 1)
+            else if (StatusCode == ACQUIRING)
                 statusString = "CAMERA ACQUIRING...";
-            else if (StatusCode == 2)
+            else if (StatusCode == DRIVER_ERROR)
                 statusString = "DRIVER ERROR";
-            else if (StatusCode == 3)
+            else if (StatusCode == NO_CAMERA)
                 statusString = "NO RESPONSE FROM CAMERA";
-            else if (StatusCode == 4)
+            else if (StatusCode == CAMERA_ERROR)
                 statusString = "CAMERA ERROR";
             return true;
         }
@@ -165,22 +164,22 @@ namespace OpticalMFP.Hardware
             // Both capture calls only restart the exposure clock; IsNextImageReady decides when an
             // image is due.
             _exposureStartTime = DateTime.Now;
-            StatusCode = 1;
+            StatusCode = ACQUIRING;
             return true;
         }
 
         public override Boolean Capture()
         {
             _exposureStartTime = DateTime.Now;
-            StatusCode = 1;
+            StatusCode = ACQUIRING;
             return true;
         }
 
         public override Boolean StopCapture()
         {
             // Only the acquiring state is cleared, so an error code survives StopCapture.
-            if (StatusCode == 1)
-                StatusCode = 0;
+            if (StatusCode == ACQUIRING)
+                StatusCode = IDLE;
             return true;
         }
 
@@ -190,7 +189,7 @@ namespace OpticalMFP.Hardware
             // Exposure is in milliseconds and a tick is 100 ns, so 60 ms waits 600,000 ticks. Once
             // the time has elapsed this stays true until StartCapture or Capture resets the start
             // time.
-            if (StatusCode == 1)
+            if (StatusCode == ACQUIRING)
                 if (DateTime.Now.Ticks >= _exposureStartTime.Ticks + _camParam.Exposure * 10000)
                     ready = true;
             return ready;

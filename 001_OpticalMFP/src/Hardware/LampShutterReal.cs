@@ -53,7 +53,7 @@ namespace OpticalMFP.Hardware
         {
             OpenUsbController();
             // Succeeds only when opening left StatusCode at IDLE (0).
-            return (StatusCode == 0);
+            return (StatusCode == IDLE);
         }
 
         public override bool DeInit()
@@ -75,11 +75,11 @@ namespace OpticalMFP.Hardware
         public override bool GetStatusString(out string statusString)
         {
             statusString = "";
-            if (StatusCode == 0) statusString = "Lamp/Shutter = BRIRIREX Lamp/Shutter";
-            else if (StatusCode == 1) statusString = "MOVING...";
-            else if (StatusCode == 2) statusString = "LAMP/SHUTTER DRIVER ERROR";
-            else if (StatusCode == 3) statusString = "NO RESPONSE FROM LAMP/SHUTTER";
-            else if (StatusCode == 4) statusString = "LAMP/SHUTTER ERROR: " + ErrorDetailString;
+            if (StatusCode == IDLE) statusString = "Lamp/Shutter = BRIRIREX Lamp/Shutter";
+            else if (StatusCode == MOVING) statusString = "MOVING...";
+            else if (StatusCode == DRIVER_ERROR) statusString = "LAMP/SHUTTER DRIVER ERROR";
+            else if (StatusCode == NO_DEVICE) statusString = "NO RESPONSE FROM LAMP/SHUTTER";
+            else if (StatusCode == DEVICE_ERROR) statusString = "LAMP/SHUTTER ERROR: " + ErrorDetailString;
             return true;
         }
 
@@ -144,7 +144,7 @@ namespace OpticalMFP.Hardware
                 // The lamp is dark and the shutter closed before the controller is reported ready.
                 SetLamp(0);
                 OpenShutter(false);
-                StatusCode = 0;
+                StatusCode = IDLE;
             }
             catch (Exception)
             {
@@ -153,7 +153,7 @@ namespace OpticalMFP.Hardware
                 _usbHandle = -1;
                 StatusCode = DRIVER_ERROR;
             }
-            return (StatusCode == 0);
+            return (StatusCode == IDLE);
         }
 
         private bool CloseUsbController()

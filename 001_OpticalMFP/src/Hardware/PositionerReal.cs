@@ -98,7 +98,7 @@ namespace OpticalMFP.Hardware
             OpenQdPiezo();
 
             // Init succeeds only when OpenQdPiezo leaves the status at IDLE.
-            return (StatusCode == 0);
+            return (StatusCode == IDLE);
         }
 
         public override Boolean DeInit()
@@ -205,7 +205,7 @@ namespace OpticalMFP.Hardware
 
                 // Connected is set only after all three axes finish their start-up scans.
                 _connected = true;
-                StatusCode = 0;
+                StatusCode = IDLE;
             }
             catch (Exception e)
             {

@@ -371,7 +371,7 @@ namespace OpticalMFP.Hardware
             int error;
             byte[] bArr = new byte[999];
 
-            if (approachMode == 1)
+            if (approachMode == MODE_NO_OVERSHOOT)
             {
                 bArr = BitConverter.GetBytes((short)(_bankNoOvershoot));
             }
