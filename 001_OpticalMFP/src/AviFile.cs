@@ -298,10 +298,10 @@ namespace OpticalMFP
             hr = AviFile.AVIFileOpen(ref _hFile, fileName, AviFile.OF_CREATE | AviFile.OF_WRITE, 0);
 
             AviFile.AVISTREAMINFO strHdr = new AviFile.AVISTREAMINFO();
-            strHdr.fccType = (int) AviFile.streamtypeVIDEO;
+            strHdr.fccType = AviFile.streamtypeVIDEO;
             if (_compressed)
             {
-                strHdr.fccHandler = (int) AviFile.compressionMSVC;
+                strHdr.fccHandler = AviFile.compressionMSVC;
             }
             // Frame rate is dwRate / dwScale = 1000 / frameIntervalMsecs, so 100 ms gives 10
             // frames per second and 2000 ms one frame every 2 seconds. An interval of 0 keeps

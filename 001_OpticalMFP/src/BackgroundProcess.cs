@@ -515,7 +515,7 @@ namespace OpticalMFP
 
                         // One tick is 100 ns, so 2000 ms is 20,000,000 ticks. Frames are added
                         // only when a new image is ready and the interval has passed.
-                        if (tempDate.Ticks >= recTime.Ticks + (long)(_videoIntervalMsecs * 10000))
+                        if (tempDate.Ticks >= recTime.Ticks + _videoIntervalMsecs * 10000)
                         {
                             G.GetMainDlg().GetProcessedImage(out imgBytes);
                             if (!AviFile.AddToRecording(imgBytes))
@@ -531,7 +531,7 @@ namespace OpticalMFP
                         // nowTime is set once when DoCamera starts, not when recording starts.
                         if (_recordingFromSequence)
                         {									// terminate after 1 sec in SEQ
-                            if (tempDate.Ticks >= nowTime.Ticks + (long)(TimeSpan.TicksPerSecond))
+                            if (tempDate.Ticks >= nowTime.Ticks + TimeSpan.TicksPerSecond)
                             {
                                 if (G.GetMv().GetMacroState() == 0)
                                 {

@@ -655,7 +655,7 @@ namespace OpticalMFP
                     MessageBox.Show("GetBRT().SetFieldPDO() failed.");
 
                 // MultiVuAddress:0; TemperatureAddress:1173(0x495)[F8]; FieldAddress:1173(0x495)[F8]; StatusBits:2[Temp Stable] 
-                G.GetMv().RegisterRedirectEx((int)G.GetOptionHandle(), 0, 1173, 1173, 2);             
+                G.GetMv().RegisterRedirectEx(G.GetOptionHandle(), 0, 1173, 1173, 2);             
 
             }
 
@@ -663,7 +663,7 @@ namespace OpticalMFP
             {
                 // Teardown runs the setup steps in reverse, starting with the redirect
                 // registration made last during setup.
-                G.GetMv().UnregisterRedirect((int)G.GetOptionHandle(), 0);
+                G.GetMv().UnregisterRedirect(G.GetOptionHandle(), 0);
 
                 if (!G.GetBRT().SetFieldPDO(false))
                     MessageBox.Show("GetBRT().SetFieldPDO() failed.");

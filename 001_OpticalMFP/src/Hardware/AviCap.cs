@@ -233,8 +233,8 @@ namespace OpticalMFP.Hardware
             _height = _bmInfo.biHeight;
             // The raw buffer holds 2 bytes per pixel (UYVY) and the RGB buffer 3. Example:
             // 1280x720 gives 1843200 and 2764800 bytes.
-            _imageData = new byte[(int)_width * _height * 2];
-            _imageDataRGB = new byte[(int)_width * _height * 3];
+            _imageData = new byte[_width * _height * 2];
+            _imageDataRGB = new byte[_width * _height * 3];
             // Counts as connected only when the read-back size is positive.
             _connected = (_width > 0 && _height > 0);
             // 50 is the neutral channel setting and adds no offset during conversion.

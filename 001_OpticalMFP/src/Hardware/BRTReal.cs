@@ -334,7 +334,7 @@ namespace OpticalMFP.Hardware
                 errorString = "SRomCfg.dll missing or invalid.";
                 return (false);
             }
-            ret = SromConfig.SetNodeId((uint)BRT_NODE);
+            ret = SromConfig.SetNodeId(BRT_NODE);
             if (!ret)
             {
                 errorString = "SRomCfg.dll SetNodeId() failed.";

@@ -197,7 +197,7 @@ namespace OpticalMFP.Hardware
             // The INDEX_SUB read after naming yields the bank used later by SetApproachModeBank
             // and ClearRedirectPID.
             error += Can.ReadSDO(VERSALAB_NODE, (int)VLIds.ROTATOR_APPROACH, (int)ROTATOR_APPROACH.INDEX_SUB, out error, bArr);
-            _bankFastSettle = (int)bArr[0];
+            _bankFastSettle = bArr[0];
 
             bArr = BitConverter.GetBytes((short)(bank));
             error += Can.WriteSDO(VERSALAB_NODE, (int)VLIds.ROTATOR_APPROACH, (int)ROTATOR_APPROACH.LIST, 1, bArr);
@@ -269,7 +269,7 @@ namespace OpticalMFP.Hardware
             error += Can.WriteSDO(VERSALAB_NODE, (int)VLIds.ROTATOR_APPROACH, (int)ROTATOR_APPROACH.NAME, 20,
                 bArr);
             error += Can.ReadSDO(VERSALAB_NODE, (int)VLIds.ROTATOR_APPROACH, (int)ROTATOR_APPROACH.INDEX_SUB, out error, bArr);
-            _bankNoOvershoot = (int)bArr[0];
+            _bankNoOvershoot = bArr[0];
             
             bArr = BitConverter.GetBytes((short)(bank));
             error += Can.WriteSDO(VERSALAB_NODE, (int)VLIds.ROTATOR_APPROACH, (int)ROTATOR_APPROACH.LIST, 1, bArr);

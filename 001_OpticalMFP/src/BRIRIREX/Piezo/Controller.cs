@@ -90,12 +90,12 @@ namespace BRIRIREX.Piezo
 
         public void WriteScratchPad(ulong value)
         {
-            _fpga.WriteRegister((byte)1, value);
+            _fpga.WriteRegister(1, value);
         }
 
         public ulong ReadScratchPad()
         {
-            return _fpga.ReadRegister((byte)1);
+            return _fpga.ReadRegister(1);
         }
 
         // switches on analogue outputs as required
@@ -157,7 +157,7 @@ namespace BRIRIREX.Piezo
             // -32768 is a sentinel for an unknown axis or an open relay.
             if (index < 0) return -32768;
             if (!_relays[index]) return -32768;
-            return (int)_outputTicks[index];
+            return _outputTicks[index];
         }
 
         // returns the analogue output voltages currently generated
@@ -167,26 +167,26 @@ namespace BRIRIREX.Piezo
             // Ticks are shifted by 32768 into 0..65535, scaled over a 72 V span, offset by
             // MinOutputVoltage, then doubled. Example: 0 ticks gives (32768*72/65536 - 12)*2 = 48
             // V, and -32768 gives -24 V.
-            return (((double)OutputTicks(axis) - -32768.0) * (72)/(0xffff+1) + MinOutputVoltage) * 2.0;
+            return ((OutputTicks(axis) - -32768.0) * (72)/(0xffff+1) + MinOutputVoltage) * 2.0;
         }
 
         // checks to see if a piezo waveform is running
         public bool IsDriveBusy()
         {
-            return (_fpga.ReadRegister((byte)16) != (byte)0);
+            return (_fpga.ReadRegister(16) != 0);
         }
 
         // moves the specified axis with the specified settings and direction
         public void Step(Axis axis, WaveformSettings settings, bool forward)
         {
             Waveform wf = BuildWaveform(settings, forward);
-            Step(axis, wf, settings.PulseDly, settings.PulseCount, (byte)0);
+            Step(axis, wf, settings.PulseDly, settings.PulseCount, 0);
         }
 
         // moves the specified axis with the specified settings
         public void Step(Axis axis, WaveformSettings settings)
         {
-            Step(axis, settings.PulseDly, settings.PulseCount, (byte)0);
+            Step(axis, settings.PulseDly, settings.PulseCount, 0);
         }
 
         // moves the specified axis with the pre-downloaded waveform
@@ -329,7 +329,7 @@ namespace BRIRIREX.Piezo
                 // Relay i maps to bit i. Example: X and Z give 5.
                 if (_relays[i]) value |= (1 << i);
             }
-            _fpga.WriteRegister((byte)3, (ulong)value);
+            _fpga.WriteRegister(3, (ulong)value);
         }
 
         // downloads the pulse generator settings
@@ -341,7 +341,7 @@ namespace BRIRIREX.Piezo
             ulong value = (ulong)((pulseDly << 16) | 
                           ((pulseCount - 1) << 8) |
                            (pointCount));
-            _fpga.WriteRegister((byte)4, value);
+            _fpga.WriteRegister(4, value);
         }
 
         // executes the downloaded waveform through the specified axis
@@ -349,7 +349,7 @@ namespace BRIRIREX.Piezo
         {
             // The Axis flag value is written, not the index, so combined flags reach the board
             // unchanged.
-            _fpga.WriteRegister((byte)5, (ulong)axis);
+            _fpga.WriteRegister(5, (ulong)axis);
         }
 
         // writes the waveform buffer into the analogue generator
@@ -372,7 +372,7 @@ namespace BRIRIREX.Piezo
             }
 
             _fpga.WriteFIFO(bytes);
-            _fpga.WriteRegister((byte)2, (ulong)0);
+            _fpga.WriteRegister(2, 0);
         }
 
         // builds an arc towards a power of the form y = m(x ^ power)
@@ -381,8 +381,8 @@ namespace BRIRIREX.Piezo
             // Fills points x1..x2-1 with y1 + yspan*((x-x1+1)/xspan)^power, so the last point
             // lands exactly on y2. Example: 0..4, 0->100, power 2 gives 6.25, 25, 56.25, 100. If
             // x2 <= x1, nothing is written.
-            double xspan = (double)(x2-x1);
-            double yspan = (double)(y2-y1);
+            double xspan = x2-x1;
+            double yspan = y2-y1;
             for (int x = x1; x < x2; x++)
             {
                 double dy = yspan * Math.Pow((x - x1 + 1) / xspan, power);
@@ -398,8 +398,8 @@ namespace BRIRIREX.Piezo
             // Uses the mirrored ratio (x2-1-x)/xspan, which falls to 0, so the curve is steep
             // first and ends exactly on y2. Example: 0..4, 0->100, power 2 gives 43.75, 75, 93.75,
             // 100.
-            double xspan = (double)(x2 - x1);
-            double yspan = (double)(y2 - y1);
+            double xspan = x2 - x1;
+            double yspan = y2 - y1;
             for (int x = x1; x < x2; x++)
             {
                 double dy = yspan * -Math.Pow((x - x2 + 1) / -xspan, power);
@@ -419,15 +419,15 @@ namespace BRIRIREX.Piezo
                 // jumps to -Tail for one time unit. The rest return to -27000 at the last point.
                 // Reverse mirrors the signs. A SlipTime of MaxPoints or more throws
                 // IndexOutOfRangeException.
-                BuildArcLine(waveform, 0, (int)settings.SlipTime, -27000, settings.Peak, settings.PeakDly, settings.PeakCurve);
-                waveform.Points[(int)settings.SlipTime].DAC = (short)(-settings.Tail); waveform.Points[(int)settings.SlipTime].Time = 1;
-                BuildArcLineRev(waveform, (int)settings.SlipTime+1, Waveform.MaxPoints, (short)(-settings.Tail), -27000, settings.TailDly, settings.TailCurve);
+                BuildArcLine(waveform, 0, settings.SlipTime, -27000, settings.Peak, settings.PeakDly, settings.PeakCurve);
+                waveform.Points[settings.SlipTime].DAC = (short)(-settings.Tail); waveform.Points[settings.SlipTime].Time = 1;
+                BuildArcLineRev(waveform, settings.SlipTime+1, Waveform.MaxPoints, (short)(-settings.Tail), -27000, settings.TailDly, settings.TailCurve);
             }
             else
             {
-                BuildArcLine(waveform, 0, (int)settings.SlipTime, 27000, (short)(-settings.Peak), settings.PeakDly, settings.PeakCurve);
-                waveform.Points[(int)settings.SlipTime].DAC = (short)(settings.Tail); waveform.Points[(int)settings.SlipTime].Time = 1;
-                BuildArcLineRev(waveform, (int)settings.SlipTime + 1, Waveform.MaxPoints, (short)(settings.Tail), 27000, settings.TailDly, settings.TailCurve);
+                BuildArcLine(waveform, 0, settings.SlipTime, 27000, (short)(-settings.Peak), settings.PeakDly, settings.PeakCurve);
+                waveform.Points[settings.SlipTime].DAC = settings.Tail; waveform.Points[settings.SlipTime].Time = 1;
+                BuildArcLineRev(waveform, settings.SlipTime + 1, Waveform.MaxPoints, settings.Tail, 27000, settings.TailDly, settings.TailCurve);
             }
 
         return waveform;
