@@ -16,11 +16,11 @@ namespace OpticalMFP
 
         // Execution States
 
-        private const int NONE = 0;
         /// <summary>
         /// Command values are written to _command, and state values are kept in _state. Some
         /// numbers appear in both sets but are never compared across the two fields.
         /// </summary>
+        private const int NONE = 0;
         private const int INITIALIZE = 1;
         private const int START_CAMERA = 2;
         private const int STOP_CAMERA = 3;

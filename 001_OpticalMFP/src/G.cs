@@ -49,21 +49,21 @@ namespace OpticalMFP
         public const int WM_MOVE_POSITIONER     = 1026;
 
         // MvType ID's
-        public const int PPMS   = 1;
         /// <summary>
         /// Values returned by GetMvType. The redirect code acts only for PPMS, DYNACOOL and
         /// VERSALAB.
         /// </summary>
+        public const int PPMS   = 1;
         public const int DYNACOOL   = 2;
         public const int MPMS3  = 3;
         public const int VERSALAB  = 4;
 
         // Ppms constants
-        public const int COOL_DOWN_HI = 1;
         /// <summary>
         /// Values stored in _temperatureRange by UpdateVersalabPID. 0 means no range has been
         /// selected yet.
         /// </summary>
+        public const int COOL_DOWN_HI = 1;
         public const int COOL_DOWN_LO = 2;
         public const int WARM_UP_HI = 3;
         public const int WARM_UP_LO = 4;

@@ -32,8 +32,7 @@ namespace OpticalMFP.Hardware
         /// </summary>
         public override bool Init()
         {
-            bool ret = false;
-            return (ret);
+            return false;
         }
 
         #endregion

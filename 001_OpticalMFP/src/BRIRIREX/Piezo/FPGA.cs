@@ -60,10 +60,10 @@ namespace BRIRIREX.Piezo
         #region Device identification
 
         // define the VIDs and PIDs of the specific FLIMAGE firmware we intend to flash into the FX2
-        private string _linkID = "1D50:602B";
         /// <summary>
         /// IDs are hex "VID:PID" or "VID:PID:DID". Example: 0x4B4, 0x8613 becomes "04B4:8613".
         /// </summary>
+        private string _linkID = "1D50:602B";
         private string _fx2ID = "04B4:8613";
 
         public void SetFx2ID(ushort vid, ushort pid)
