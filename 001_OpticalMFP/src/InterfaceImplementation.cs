@@ -813,71 +813,71 @@ namespace OpticalMFP
         /// </summary>
         public int EditSeqCommand(int hMeasure, int hSeqCmd)
         {
-            SeqCmdMove cmd = null;
-            SeqCmdSaveImage cmd2 = null;
-            SeqCmdLampShutter cmd4 = null;
-            SeqCmdStartRecording cmd6 = null;
-            SeqCmdStopRecording cmd7 = null;
+            SeqCmdMove moveCmd = null;
+            SeqCmdSaveImage saveImageCmd = null;
+            SeqCmdLampShutter lampShutterCmd = null;
+            SeqCmdStartRecording startRecordingCmd = null;
+            SeqCmdStopRecording stopRecordingCmd = null;
             // Stays 0 when no command matches. Otherwise it holds that command's own
             // EditSeqCommand result.
             int val = 0;
 
             if (hMeasure == SeqCmdMove.HMeasurement && hSeqCmd != 0)
             {
-                cmd = _seqCmdMoveList.Find(delegate(SeqCmdMove seqComTofind)
+                moveCmd = _seqCmdMoveList.Find(delegate(SeqCmdMove seqComTofind)
                 {
                     return seqComTofind.HSeqCmd == hSeqCmd;
                 });
-                if (cmd != null)
+                if (moveCmd != null)
                 {
-                    val = cmd.EditSeqCommand();
+                    val = moveCmd.EditSeqCommand();
                 }
             }
 
             if (hMeasure == SeqCmdLampShutter.HMeasurement && hSeqCmd != 0)
             {
-                cmd4 = _seqCmdLampShutterList.Find(delegate(SeqCmdLampShutter seqComTofind)
+                lampShutterCmd = _seqCmdLampShutterList.Find(delegate(SeqCmdLampShutter seqComTofind)
                 {
                     return seqComTofind.HSeqCmd == hSeqCmd;
                 });
-                if (cmd4 != null)
+                if (lampShutterCmd != null)
                 {
-                    val = cmd4.EditSeqCommand();
+                    val = lampShutterCmd.EditSeqCommand();
                 }
             }
 
             if (hMeasure == SeqCmdSaveImage.HMeasurement && hSeqCmd != 0)
             {
-                cmd2 = _seqCmdSaveImageList.Find(delegate(SeqCmdSaveImage seqComTofind)
+                saveImageCmd = _seqCmdSaveImageList.Find(delegate(SeqCmdSaveImage seqComTofind)
                 {
                     return seqComTofind.HSeqCmd == hSeqCmd;
                 });
-                if (cmd2 != null)
+                if (saveImageCmd != null)
                 {
-                    val = cmd2.EditSeqCommand();
+                    val = saveImageCmd.EditSeqCommand();
                 }
             }
 
             if (hMeasure == SeqCmdStartRecording.HMeasurement && hSeqCmd != 0)
             {
-                cmd6 = _seqCmdStartRecordingList.Find(delegate(SeqCmdStartRecording seqComTofind)
+                startRecordingCmd = _seqCmdStartRecordingList.Find(delegate(SeqCmdStartRecording seqComTofind)
                 {
                     return seqComTofind.HSeqCmd == hSeqCmd;
                 });
-                if (cmd6 != null)
+                if (startRecordingCmd != null)
                 {
-                    val = cmd6.EditSeqCommand();
+                    val = startRecordingCmd.EditSeqCommand();
                 }
             }
             if (hMeasure == SeqCmdStopRecording.HMeasurement && hSeqCmd != 0)
             {
-                cmd7 = _seqCmdStopRecordingList.Find(delegate(SeqCmdStopRecording seqComTofind)
+                stopRecordingCmd = _seqCmdStopRecordingList.Find(delegate(SeqCmdStopRecording seqComTofind)
                 {
                     return seqComTofind.HSeqCmd == hSeqCmd;
                 });
-                if (cmd7 != null)
+                if (stopRecordingCmd != null)
                 {
-                    val = cmd7.EditSeqCommand();
+                    val = stopRecordingCmd.EditSeqCommand();
                 }
             }
             return val;
@@ -890,15 +890,15 @@ namespace OpticalMFP
         /// </summary>
         public int GetClassItem(int hMeasure, int lMode, int hSeqCmd)
         {
-            SeqCmdMove cmd = null;
-            SeqCmdMove seqComTofind2 = null;
-            SeqCmdLampShutter cmd3 = null;
-            SeqCmdLampShutter seqComTofind4 = null;
-            SeqCmdSaveImage cmd5 = null;
-            SeqCmdSaveImage seqComTofind6 = null;
-            SeqCmdStartRecording cmd7 = null;
-            SeqCmdStartRecording seqComTofind8 = null;
-            SeqCmdStopRecording cmd9 = null;
+            SeqCmdMove moveCmd = null;
+            SeqCmdMove moveSource = null;
+            SeqCmdLampShutter lampShutterCmd = null;
+            SeqCmdLampShutter lampShutterSource = null;
+            SeqCmdSaveImage saveImageCmd = null;
+            SeqCmdSaveImage saveImageSource = null;
+            SeqCmdStartRecording startRecordingCmd = null;
+            SeqCmdStartRecording startRecordingSource = null;
+            SeqCmdStopRecording stopRecordingCmd = null;
             // An unknown hMeasure creates nothing and returns 0.
             int val = 0;
 
@@ -907,84 +907,84 @@ namespace OpticalMFP
             // across so the pasted copy matches its source. The source stays in its list.
             if (hMeasure == SeqCmdMove.HMeasurement)
             {
-                cmd = new SeqCmdMove();
-                seqComTofind2 = _seqCmdMoveList.Find(delegate(SeqCmdMove seqComTofind)
+                moveCmd = new SeqCmdMove();
+                moveSource = _seqCmdMoveList.Find(delegate(SeqCmdMove seqComTofind)
                 {
                     return seqComTofind.HSeqCmd == hSeqCmd;
                 });
-                if (seqComTofind2 != null)
+                if (moveSource != null)
                 {
-                    int speed; bool reset;int userStepSize;
-                    seqComTofind2.GetParams(out speed, out reset, out userStepSize);
-                    cmd.SetParams(speed, reset, userStepSize);
+                    int axis; bool forward; int speed;
+                    moveSource.GetParams(out axis, out forward, out speed);
+                    moveCmd.SetParams(axis, forward, speed);
                 }
-                _seqCmdMoveList.Add(cmd);
-                val = cmd.HSeqCmd;
+                _seqCmdMoveList.Add(moveCmd);
+                val = moveCmd.HSeqCmd;
             }
 
             if (hMeasure == SeqCmdLampShutter.HMeasurement)
             {
-                cmd3 = new SeqCmdLampShutter();
-                seqComTofind4 = _seqCmdLampShutterList.Find(delegate(SeqCmdLampShutter seqComTofind)
+                lampShutterCmd = new SeqCmdLampShutter();
+                lampShutterSource = _seqCmdLampShutterList.Find(delegate(SeqCmdLampShutter seqComTofind)
                 {
                     return seqComTofind.HSeqCmd == hSeqCmd;
                 });
-                if (seqComTofind4 != null)
+                if (lampShutterSource != null)
                 {
-                    int position;
-                    bool shutFirst;
-                    seqComTofind4.GetParams(out position, out shutFirst);
-                    cmd3.SetParams(position,shutFirst);
+                    int lampBrightness;
+                    bool shutterOpen;
+                    lampShutterSource.GetParams(out lampBrightness, out shutterOpen);
+                    lampShutterCmd.SetParams(lampBrightness,shutterOpen);
                 }
-                _seqCmdLampShutterList.Add(cmd3);
-                val = cmd3.HSeqCmd;
+                _seqCmdLampShutterList.Add(lampShutterCmd);
+                val = lampShutterCmd.HSeqCmd;
             }
 
             if (hMeasure == SeqCmdSaveImage.HMeasurement)
             {
-                cmd5 = new SeqCmdSaveImage();
-                seqComTofind6 = _seqCmdSaveImageList.Find(delegate(SeqCmdSaveImage seqComTofind)
+                saveImageCmd = new SeqCmdSaveImage();
+                saveImageSource = _seqCmdSaveImageList.Find(delegate(SeqCmdSaveImage seqComTofind)
                 {
                     return seqComTofind.HSeqCmd == hSeqCmd;
                 });
-                if (seqComTofind6 != null)
+                if (saveImageSource != null)
                 {                    
                     string fileName;
-                    seqComTofind6.GetParams(out fileName);
-                    cmd5.SetParams(fileName);
+                    saveImageSource.GetParams(out fileName);
+                    saveImageCmd.SetParams(fileName);
                 }
-                _seqCmdSaveImageList.Add(cmd5);
-                val = cmd5.HSeqCmd;
+                _seqCmdSaveImageList.Add(saveImageCmd);
+                val = saveImageCmd.HSeqCmd;
             }
 
             if (hMeasure == SeqCmdStartRecording.HMeasurement)
             {
-                cmd7 = new SeqCmdStartRecording();
-                seqComTofind8 = _seqCmdStartRecordingList.Find(delegate(SeqCmdStartRecording seqComTofind)
+                startRecordingCmd = new SeqCmdStartRecording();
+                startRecordingSource = _seqCmdStartRecordingList.Find(delegate(SeqCmdStartRecording seqComTofind)
                 {
                     return seqComTofind.HSeqCmd == hSeqCmd;
                 });
-                if (seqComTofind8 != null)
+                if (startRecordingSource != null)
                 {
                     string fileName;
-                    int freq;
-                    seqComTofind8.GetParams(out fileName, out freq);
-                    cmd7.SetParams(fileName, freq);
+                    int framesPerMin;
+                    startRecordingSource.GetParams(out fileName, out framesPerMin);
+                    startRecordingCmd.SetParams(fileName, framesPerMin);
                 }
-                _seqCmdStartRecordingList.Add(cmd7);
-                val = cmd7.HSeqCmd;
+                _seqCmdStartRecordingList.Add(startRecordingCmd);
+                val = startRecordingCmd.HSeqCmd;
             }
 
             // Stop recording carries no parameters, so nothing is copied into the new command.
             if (hMeasure == SeqCmdStopRecording.HMeasurement)
             {
-                cmd9 = new SeqCmdStopRecording();
+                stopRecordingCmd = new SeqCmdStopRecording();
                 _seqCmdStopRecordingList.Find(delegate(SeqCmdStopRecording seqComTofind)
                 {
                     return seqComTofind.HSeqCmd == hSeqCmd;
                 });
-                _seqCmdStopRecordingList.Add(cmd9);
-                val = cmd9.HSeqCmd;
+                _seqCmdStopRecordingList.Add(stopRecordingCmd);
+                val = stopRecordingCmd.HSeqCmd;
             }
             
             return val;
