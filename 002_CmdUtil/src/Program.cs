@@ -13,7 +13,7 @@ namespace CmdUtil
 			string arguments = "";
 			string message = "";
 			Process process = new Process();
-			int exitStatus;
+			int index;
 			int retVal = 0;
 
 			if (args.Length > 0)
@@ -23,9 +23,9 @@ namespace CmdUtil
 			// Each remaining argument is followed by one space, so "a", "b" become "a b ". One that
 			// is empty or holds a space, tab or quote is put in quotes, with its quotes and the
 			// backslashes before them escaped, so the program gets it back whole: a b becomes "a b".
-			for (exitStatus = 1; exitStatus <= args.Length - 1; exitStatus++)
+			for (index = 1; index <= args.Length - 1; index++)
 			{
-				string argument = args[exitStatus];
+				string argument = args[index];
 				if (argument == "" || argument.IndexOfAny(new char[] { ' ', '\t', '"' }) >= 0)
 					argument = "\"" + Regex.Replace(Regex.Replace(argument, @"(\\*)""", @"$1$1\"""), @"(\\+)$", "$1$1") + "\"";
 				arguments += argument + " ";
@@ -61,7 +61,7 @@ namespace CmdUtil
                     // virtually no delay here...
 				}
 			}
-			catch (Exception e)
+			catch (Exception)
 			{
                 retVal = -1;
 			}
